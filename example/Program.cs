@@ -1,6 +1,8 @@
 // The start: does the host's part as Unity would when it loads a scene. It builds the objects, gives them
 // their inspector values, runs frames, makes the calls a flowchart or a button would, and prints what happens.
 using System;
+using System.Threading;
+using Fungus;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -32,4 +34,48 @@ PlayerPrefs.SetInt("score", 5);
 new GameObject("Clear").AddComponent<DeletePlayerPrefs>();
 Host.Frame(0.02f);
 Console.WriteLine($"DeletePlayerPrefs: score after Start = {PlayerPrefs.GetInt("score", -1)}");
+Host.Quit();
+
+// Real-time timers: a 2-second timer named "Bonus" that the flowchart waits for, stopped and restarted.
+var flow = new GameObject("Flowchart");
+var flowchart = flow.AddComponent<Flowchart>();
+var bonus = flow.AddComponent<MessageReceived>();
+var bonusDone = false;
+bonus.message = "Bonus";
+bonus.block = () => { bonusDone = true; Console.WriteLine("flowchart: the Bonus block runs"); };
+var timers = new GameObject("Timers").AddComponent<SetTimer>();
+timers.flowchart = flowchart;
+timers.Set(0, 0, 2, "Bonus");
+timers.StartTimer("Bonus");
+Host.Frame(0.1f);
+timers.StopTimer("Bonus");
+Thread.Sleep(300);
+timers.RestartTimer("Bonus");
+Console.WriteLine($"SetTimer: Bonus restarted, running {timers.isRunning("Bonus")}");
+for (var i = 0; i < 40 && !bonusDone; i++) { Thread.Sleep(100); Host.Frame(0.1f); }
+Console.WriteLine($"SetTimer: Bonus ended, running {timers.isRunning("Bonus")}");
+
+// Repeat banner: shown while no timer runs, hidden while it runs.
+var repeat = new GameObject("Repeat").AddComponent<RepeatBannerTimer>();
+repeat.setTimer = timers;
+var banner = new GameObject("Banner");
+repeat.StartTimer(0, 0, 5, "Repeat", banner);
+Console.WriteLine($"RepeatBannerTimer: first start, banner shown {banner.activeSelf}");
+repeat.RestartTimer("Repeat", banner);
+Console.WriteLine($"RepeatBannerTimer: restarted, banner shown {banner.activeSelf}, timer running {timers.isRunning("Repeat")}");
+
+// Recovery counter: one point a second up to 5, also for the time the app is away.
+var text = new GameObject("Stamina").AddComponent<Text>();
+var recovery = text.gameObject.AddComponent<RecoveryTimer>();
+recovery.seconds = 1;
+recovery.max = 5;
+recovery.key = "stamina";
+recovery.textObject = text;
+recovery.counting = true;
+for (var i = 0; i < 25; i++) Host.Frame(0.1f);
+Console.WriteLine($"RecoveryTimer: after 2.5 s the Text shows {text.text}");
+Host.Pause(true);
+Thread.Sleep(2100);
+Host.Pause(false);
+Console.WriteLine($"RecoveryTimer: after 2 s away the Text shows {text.text}");
 Host.Quit();

@@ -34,7 +34,7 @@ public class RecoveryTimer : MonoBehaviour
         {
             var lastTime = Convert.ToDateTime(lastTimeString);
             var timeSpan = DateTime.Now - lastTime;
-            var plus = (int) Math.Floor(timeSpan.TotalSeconds / this.timeSpan);
+            var plus = (int) Math.Floor(timeSpan.TotalSeconds / new TimeSpan(hours, minutes, seconds).TotalSeconds);
             value = Int32.Parse(textObject.text);
             if (value + plus >= max)
             {
