@@ -79,3 +79,17 @@ Thread.Sleep(2100);
 Host.Pause(false);
 Console.WriteLine($"RecoveryTimer: after 2 s away the Text shows {text.text}");
 Host.Quit();
+
+// Sale banner: network time from the time server's replacement, one sale term around today and one weekend window.
+using (var timeServer = new TimeServer())
+{
+    DateTimeNist.Url = timeServer.Url;
+    Console.WriteLine($"DateTimeNist: now in Japan {DateTimeNist.Now}");
+    var sale = new GameObject("Sale").AddComponent<BannerTimer>();
+    sale.banner = new GameObject("SaleBanner");
+    JsonUtility.FromJsonOverwrite($@"{{""saleDateTerms"":[{{""startDateTime"":{{""date"":""{DateTime.Now.AddDays(-1):yyyy/MM/dd}"",""time"":""00:00""}},
+        ""endDateTime"":{{""date"":""{DateTime.Now.AddDays(1):yyyy/MM/dd}"",""time"":""23:59""}}}}],
+        ""saleDayOfWeek"":[{{""dayOfWeek"":{{""Saturday"":true,""Sunday"":true}},""startTime"":""10:00"",""endTime"":""20:00""}}]}}", sale);
+    Console.WriteLine($"BannerTimer: SetBannerVisible {sale.SetBannerVisible()}, banner shown {sale.banner.activeSelf}");
+    Host.Quit();
+}

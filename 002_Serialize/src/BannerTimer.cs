@@ -55,8 +55,8 @@ public class BannerTimer : MonoBehaviour {
 	/// バナーの表示
 	/// </summary>
 	public bool SetBannerVisible(){
-		// The banner is hidden before any check, so every false return leaves it hidden.
-		banner.SetActive (false);
+		// A set banner is hidden before any check, so every false return leaves it hidden.
+		if (banner != null) banner.SetActive (false);
 
 		//ネットワーク接続がない場合、セール非対応とする
 		if (!Utility.Utility.hasNetworkConnection ()) {

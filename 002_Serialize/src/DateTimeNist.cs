@@ -13,6 +13,11 @@ using System.Security.Cryptography.X509Certificates;
 public class DateTimeNist
 {
 		/// <summary>
+		/// 時刻サーバーのURL
+		/// </summary>
+		public static string Url = "https://ntp-a1.nict.go.jp/cgi-bin/time";
+
+		/// <summary>
 		/// 現在の日付と時刻をNistから取得して返します
 		/// 取得に失敗している場合、DateTimeの最小値を返します
 		/// </summary>
@@ -27,7 +32,7 @@ public class DateTimeNist
 					// request in the app.
 					ServicePointManager.ServerCertificateValidationCallback = OnRemoteCertificateValidationCallback;
 
-					HttpWebRequest req = (HttpWebRequest)WebRequest.Create("https://ntp-a1.nict.go.jp/cgi-bin/time");
+					HttpWebRequest req = (HttpWebRequest)WebRequest.Create(Url);
 					HttpWebResponse res = (HttpWebResponse)req.GetResponse();
 					Stream stream = res.GetResponseStream();
 					string str = new System.IO.StreamReader(stream).ReadToEnd();
