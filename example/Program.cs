@@ -2,6 +2,7 @@
 // their inspector values, runs frames, makes the calls a flowchart or a button would, and prints what happens.
 using System;
 using System.Threading;
+using AvoEx;
 using Fungus;
 using UnityEngine;
 using UnityEngine.UI;
@@ -92,4 +93,46 @@ using (var timeServer = new TimeServer())
         ""saleDayOfWeek"":[{{""dayOfWeek"":{{""Saturday"":true,""Sunday"":true}},""startTime"":""10:00"",""endTime"":""20:00""}}]}}", sale);
     Console.WriteLine($"BannerTimer: SetBannerVisible {sale.SetBannerVisible()}, banner shown {sale.banner.activeSelf}");
     Host.Quit();
+}
+
+// Substory unlocks and cloud save and load: values written as a Fungus save would, saved, changed, loaded back.
+var story = new GameObject("SubStory").AddComponent<SubStoryController>();
+story.SetActive("hana", 1, true);
+story.SetActive("hana", 2, true);
+story.SetActive("ren", 1, true);
+var cloudFlowchart = new GameObject("CloudFlowchart").AddComponent<Flowchart>();
+Hear(cloudFlowchart, "SAVE_SUCCESS", "SAVE_ERROR", "LOAD_SUCCESS", "LOAD_ERROR");
+var cloud = cloudFlowchart.gameObject.AddComponent<NiftyConnector>();
+cloud.flowchart = cloudFlowchart;
+cloud.substoryController = story;
+JsonUtility.FromJsonOverwrite(@"{""ClassName"":""SaveData"",""Keys"":{""list"":[{""key"":""coins"",""dataType"":0},
+    {""key"":""speed"",""dataType"":1},{""key"":""name"",""dataType"":2},{""key"":""substory"",""dataType"":2}]}}", cloud);
+void Save(int coins, float speed, string name)
+{
+    PlayerPrefs.SetString(SetSaveProfile.saveProfile + "_coins", AesEncryptor.Encrypt(coins));
+    PlayerPrefs.SetString(SetSaveProfile.saveProfile + "_speed", AesEncryptor.Encrypt(speed));
+    PlayerPrefs.SetString(SetSaveProfile.saveProfile + "_name", AesEncryptor.Encrypt(name));
+}
+void Show(string when) => Console.WriteLine($"NiftyConnector {when}: coins {AesEncryptor.DecryptInt(PlayerPrefs.GetString("_coins"))}, " +
+    $"speed {AesEncryptor.DecryptFloat(PlayerPrefs.GetString("_speed"))}, name '{AesEncryptor.DecryptString(PlayerPrefs.GetString("_name"))}', substories {story.GetSubStoryListByString()}");
+Save(120, 1.5f, "Hana");
+Show("before the save");
+cloud.SaveData();
+Console.WriteLine($"NiftyConnector: saved as objectId {cloud.GetObjectId()}");
+Save(0, 0f, "");
+story.SetActive("ren", 1, false);
+Show("after changes");
+cloud.LoadData(cloud.GetObjectId());
+Show("after the load");
+Host.Quit();
+
+// Handlers on the flowchart's object that print each message they hear.
+static void Hear(Flowchart flowchart, params string[] messages)
+{
+    foreach (var message in messages)
+    {
+        var handler = flowchart.gameObject.AddComponent<MessageReceived>();
+        handler.message = message;
+        handler.block = () => Console.WriteLine($"flowchart hears {message}");
+    }
 }

@@ -41,8 +41,7 @@ public sealed class TimeServer : IDisposable
                     "\r\nContent-Type: text/plain\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n" + body));
             }
         }
-        catch (SocketException) { }
-        catch (ObjectDisposedException) { }
+        catch (Exception) { } // stopped
     }
 
     public void Dispose() => listener.Stop();

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using Fungus;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -20,6 +22,19 @@ public abstract class Scene : IDisposable
     protected static void Frames(int count, float deltaTime = 0.1f)
     {
         for (var i = 0; i < count; i++) Host.Frame(deltaTime);
+    }
+
+    /// <summary>The messages that handlers on the flowchart's object hear, in order.</summary>
+    protected static List<string> Hear(Flowchart flowchart, params string[] messages)
+    {
+        var heard = new List<string>();
+        foreach (var message in messages)
+        {
+            var handler = flowchart.gameObject.AddComponent<MessageReceived>();
+            handler.message = message;
+            handler.block = () => heard.Add(message);
+        }
+        return heard;
     }
 
     /// <summary>What the action writes to the log.</summary>
