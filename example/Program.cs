@@ -126,6 +126,17 @@ cloud.LoadData(cloud.GetObjectId());
 Show("after the load");
 Host.Quit();
 
+// In-app purchases: two products; the store stand-in answers unpaid.
+var shopFlowchart = new GameObject("ShopFlowchart").AddComponent<Flowchart>();
+Hear(shopFlowchart, "coins_SUCCESS", "coins_FAIL", "INIT_FAIL", "NETWORK_ENABLE");
+var shop = shopFlowchart.gameObject.AddComponent<PurchaseController>();
+shop.flowchart = shopFlowchart;
+JsonUtility.FromJsonOverwrite(@"{""itemList"":{""list"":[{""Id"":""coins"",""productType"":0},{""Id"":""noads"",""productType"":1}]}}", shop);
+Host.Frame(0.1f);
+shop.Purchase("coins");
+Console.WriteLine($"PurchaseController: GetErrorMessage {shop.GetErrorMessage()}");
+Host.Quit();
+
 // Handlers on the flowchart's object that print each message they hear.
 static void Hear(Flowchart flowchart, params string[] messages)
 {

@@ -15,6 +15,7 @@ public abstract class Scene : IDisposable
         Host.Quit();
         PlayerPrefs.DeleteAll();
         Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        Application.platform = RuntimePlatform.LinuxPlayer;
     }
 
     public void Dispose() => Host.Quit();
