@@ -5,6 +5,7 @@ using System.Threading;
 using AvoEx;
 using Fungus;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 // Frame animation: three frames at 10 fps on a MeshRenderer.
@@ -135,6 +136,31 @@ JsonUtility.FromJsonOverwrite(@"{""itemList"":{""list"":[{""Id"":""coins"",""pro
 Host.Frame(0.1f);
 shop.Purchase("coins");
 Console.WriteLine($"PurchaseController: GetErrorMessage {shop.GetErrorMessage()}");
+Host.Quit();
+
+// Loading screen: two loading images and one animation prefab (kept under an inactive holder, as an asset).
+var loader = new GameObject("Loader").AddComponent<LoadingImageController>();
+var logos = new GameObject[2];
+for (var i = 0; i < logos.Length; i++)
+{
+    logos[i] = new GameObject("Logo" + (i + 1));
+    logos[i].SetActive(false);
+}
+var prefabs = new GameObject("Prefabs");
+prefabs.SetActive(false);
+var spinner = new GameObject("Spinner");
+spinner.transform.parent = prefabs.transform;
+spinner.AddComponent<Animation>();
+loader.useImage = loader.useAnimation = true;
+loader.loadingImageList = Array.ConvertAll(logos, logo => logo.AddComponent<Image>());
+loader.animationPrefabList = new[] { spinner };
+Host.Frame(0.1f);
+loader.LoadScene("Title");
+var shown = Array.Find(logos, logo => logo.activeSelf)?.name ?? UnityEngine.Object.FindObjectOfType<Animation>().gameObject.name;
+Console.WriteLine($"LoadingImageController: loading {shown}, active scene '{SceneManager.GetActiveScene().name}'");
+for (var i = 0; i < 20; i++) Host.Frame(0.25f);
+var playing = UnityEngine.Object.FindObjectOfType<Animation>() != null;
+Console.WriteLine($"LoadingImageController: active scene '{SceneManager.GetActiveScene().name}', loading image shown {Array.Exists(logos, logo => logo.activeSelf) || playing}");
 Host.Quit();
 
 // Handlers on the flowchart's object that print each message they hear.

@@ -6,6 +6,8 @@ namespace UnityEngine.UI
         public string text;
     }
 
+    public class Image : Behaviour { }
+
     public class CanvasScaler : Behaviour
     {
         public Vector2 referenceResolution;

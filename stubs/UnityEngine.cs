@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 
@@ -30,6 +31,9 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object =>
             Host.objects.Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<T>().FirstOrDefault();
+
+        // A copy of the object with its components (their fields copied) and its children.
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => ((GameObject)original).Clone();
     }
 
     public sealed class GameObject : Object
@@ -74,6 +78,21 @@ namespace UnityEngine
             else components.Add(c);
             JsonUtility.Defaults(c, 0);
             return c;
+        }
+
+        internal GameObject Clone()
+        {
+            var copy = new GameObject(name + "(Clone)") { active = active };
+            foreach (var c in components.Skip(1))
+            {
+                var d = copy.Attach(c.GetType());
+                for (var t = c.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
+                    foreach (var f in t.GetFields(Host.Members | BindingFlags.DeclaredOnly))
+                        f.SetValue(d, f.GetValue(c));
+                Host.Send(d, "Awake");
+            }
+            foreach (var child in transform.children) child.gameObject.Clone().transform.parent = copy.transform;
+            return copy;
         }
 
         internal override void OnDestroyed()
@@ -288,6 +307,7 @@ namespace UnityEngine
             operations.Clear();
             Time.time = Time.deltaTime = 0;
             Time.frameCount = 0;
+            SceneManagement.SceneManager.active = default;
         }
     }
 
@@ -340,6 +360,67 @@ namespace UnityEngine
         public override string ToString() => $"({x:F1}, {y:F1})";
     }
 
+    public struct Vector3
+    {
+        public float x, y, z;
+        public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
+    }
+
+    public struct Quaternion
+    {
+        public static Quaternion identity => default;
+    }
+
+    public static class Mathf
+    {
+        public static int CeilToInt(float f) => (int)Math.Ceiling(f);
+    }
+
+    public static class Random
+    {
+        static readonly System.Random random = new System.Random();
+        public static float Range(float min, float max) => min + (float)random.NextDouble() * (max - min);
+    }
+
+    public class Animation : Behaviour
+    {
+        public bool isPlaying { get; private set; }
+        public bool Play() => isPlaying = true;
+    }
+
+    public class AsyncOperation : YieldInstruction
+    {
+        // Progress rises over frames to 0.9 and stays there until activation is allowed; then it completes.
+        internal AsyncOperation(Action complete) => Host.operations.Add(() =>
+        {
+            if (progress < 0.9f) progress = Math.Min(0.9f, progress + 0.3f);
+            else if (allowSceneActivation) { progress = 1f; isDone = true; complete(); }
+            return isDone;
+        });
+
+        public float progress { get; private set; }
+        public bool allowSceneActivation { get; set; } = true;
+        public bool isDone { get; private set; }
+        internal override bool keepWaiting => !isDone;
+    }
+
+    public class WWW : YieldInstruction
+    {
+        WWW(string error) => this.error = error;
+        public string error { get; }
+
+        /// <summary>Reads a file:// URL at once; error tells why it can't.</summary>
+        public static WWW LoadFromCacheOrDownload(string url, int version)
+        {
+            try
+            {
+                File.ReadAllBytes(new Uri(url).LocalPath);
+                return new WWW(null);
+            }
+            catch (Exception e) { return new WWW(e.Message); }
+        }
+    }
+
     public class Texture : Object
     {
         public int width { get; protected set; }
@@ -377,5 +458,20 @@ namespace UnityEngine
     {
         internal readonly Type type;
         public RequireComponent(Type type) => this.type = type;
+    }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    public struct Scene
+    {
+        public string name { get; internal set; }
+    }
+
+    public static class SceneManager
+    {
+        internal static Scene active;
+        public static Scene GetActiveScene() => active;
+        public static AsyncOperation LoadSceneAsync(string sceneName) => new AsyncOperation(() => active = new Scene { name = sceneName });
     }
 }
