@@ -1,6 +1,7 @@
 // The start: does the host's part as Unity would when it loads a scene. It builds the objects, gives them
 // their inspector values, runs frames, makes the calls a flowchart or a button would, and prints what happens.
 using System;
+using System.IO;
 using System.Threading;
 using AvoEx;
 using Fungus;
@@ -161,6 +162,19 @@ Console.WriteLine($"LoadingImageController: loading {shown}, active scene '{Scen
 for (var i = 0; i < 20; i++) Host.Frame(0.25f);
 var playing = UnityEngine.Object.FindObjectOfType<Animation>() != null;
 Console.WriteLine($"LoadingImageController: active scene '{SceneManager.GetActiveScene().name}', loading image shown {Array.Exists(logos, logo => logo.activeSelf) || playing}");
+Host.Quit();
+
+// TinyPNG: the Start button compresses the example image, which then shows on the object's renderer.
+Application.dataPath = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../002_Serialize/Assets"));
+var pngObject = new GameObject("TinyPngExample");
+var pngRenderer = pngObject.AddComponent<MeshRenderer>();
+var pngExample = pngObject.AddComponent<ScriptingExample>();
+pngExample.ApiKey = "example-api-key";
+Host.Frame(0.1f);
+Host.Click("Start");
+for (var i = 0; i < 200 && pngRenderer.material.mainTexture == null; i++) { Thread.Sleep(20); Host.Frame(0.1f); }
+var shownTexture = pngRenderer.material.mainTexture;
+Console.WriteLine($"ScriptingExample: the renderer shows a {shownTexture?.width}x{shownTexture?.height} texture");
 Host.Quit();
 
 // Handlers on the flowchart's object that print each message they hear.

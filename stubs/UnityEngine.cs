@@ -1,6 +1,7 @@
 // Plain stand-in of the Unity engine (UnityEngine): not the engine, only the members the scripts call,
 // behaving as the scripts rely on. Host is the host's side: it runs frames, pauses and ends the run.
 using System;
+using System.Buffers.Binary;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -344,6 +345,7 @@ namespace UnityEngine
     public static class Application
     {
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
+        public static string dataPath { get; set; }
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
     }
 
@@ -430,11 +432,21 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
+
+        /// <summary>Takes the width and height of the PNG.</summary>
+        public bool LoadImage(byte[] data)
+        {
+            if (data.Length < 24 || data[1] != 'P' || data[2] != 'N' || data[3] != 'G') return false;
+            width = BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(16));
+            height = BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(20));
+            return true;
+        }
     }
 
     public class Material : Object
     {
         public Texture mainTexture { get; set; }
+        public void SetTexture(int nameID, Texture value) => mainTexture = value;
     }
 
     public class Renderer : Component
@@ -444,6 +456,12 @@ namespace UnityEngine
     }
 
     public class MeshRenderer : Renderer { }
+
+    public static class GUILayout
+    {
+        /// <summary>True in the OnGUI after the host clicks the button with this label.</summary>
+        public static bool Button(string text) => Host.clicked == text;
+    }
 
     public class StateMachineBehaviour : Object { }
 
