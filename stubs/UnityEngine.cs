@@ -34,7 +34,7 @@ namespace UnityEngine
             Host.objects.Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<T>().FirstOrDefault();
 
         // A copy of the object with its components (their fields copied) and its children.
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => ((GameObject)original).Clone();
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => ((GameObject)original).Clone(original.name + "(Clone)");
     }
 
     public sealed class GameObject : Object
@@ -81,9 +81,9 @@ namespace UnityEngine
             return c;
         }
 
-        internal GameObject Clone()
+        internal GameObject Clone(string copyName)
         {
-            var copy = new GameObject(name + "(Clone)") { active = active };
+            var copy = new GameObject(copyName) { active = active };
             foreach (var c in components.Skip(1))
             {
                 var d = copy.Attach(c.GetType());
@@ -92,7 +92,7 @@ namespace UnityEngine
                         f.SetValue(d, f.GetValue(c));
                 Host.Send(d, "Awake");
             }
-            foreach (var child in transform.children) child.gameObject.Clone().transform.parent = copy.transform;
+            foreach (var child in transform.children) child.gameObject.Clone(child.gameObject.name).transform.parent = copy.transform;
             return copy;
         }
 

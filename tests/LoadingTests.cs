@@ -62,7 +62,7 @@ public class LoadingTests : Scene
         loader.LoadScene("Title");
         var copy = UnityEngine.Object.FindObjectOfType<Animation>();
         Assert.True(copy.isPlaying);
-        Assert.Equal("Body(Clone)", copy.gameObject.name);
+        Assert.Equal("Anim(Clone)", copy.transform.parent.gameObject.name);
         Frames(20, 0.25f);
         Assert.True(copy == null);
     }
