@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
@@ -37,9 +38,12 @@ namespace UnityEngine
 
         static void Fill(object obj, JsonElement json)
         {
+            var fields = Fields(obj.GetType()).ToList();
             foreach (var p in json.EnumerateObject())
-                foreach (var f in Fields(obj.GetType()))
-                    if (f.Name == p.Name) { f.SetValue(obj, Read(p.Value, f.FieldType)); break; }
+            {
+                var field = fields.Find(f => f.Name == p.Name);
+                field?.SetValue(obj, Read(p.Value, field.FieldType));
+            }
         }
 
         static object Read(JsonElement e, Type t)
