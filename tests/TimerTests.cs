@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using Fungus;
 using UnityEngine;
@@ -9,14 +10,12 @@ public class TimerTests : Scene
 {
     readonly Flowchart flowchart;
     readonly SetTimer timers;
-    int heard;
+    readonly List<string> heard;
 
     public TimerTests()
     {
         flowchart = new GameObject("Flowchart").AddComponent<Flowchart>();
-        var handler = flowchart.gameObject.AddComponent<MessageReceived>();
-        handler.message = "t";
-        handler.block = () => heard++;
+        heard = Hear(flowchart, "t");
         timers = new GameObject("Timers").AddComponent<SetTimer>();
         timers.flowchart = flowchart;
     }
@@ -28,11 +27,11 @@ public class TimerTests : Scene
         timers.StartTimer("t");
         Frames(3);
         Assert.True(timers.isRunning("t"));
-        Assert.Equal(0, heard);
+        Assert.Empty(heard);
 
         Thread.Sleep(1100);
         Frames(3);
-        Assert.Equal(1, heard);
+        Assert.Single(heard);
         Assert.False(timers.isRunning("t"));
         Assert.Equal("", PlayerPrefs.GetString("t"));
     }
@@ -50,11 +49,11 @@ public class TimerTests : Scene
 
         timers.StartTimer("t");
         Frames(2);
-        Assert.Equal(0, heard);
+        Assert.Empty(heard);
 
         timers.RestartTimer("t");
         Frames(2);
-        Assert.Equal(0, heard);
+        Assert.Empty(heard);
         Assert.Equal("", PlayerPrefs.GetString("t_pausetime"));
         var start = Convert.ToDateTime(PlayerPrefs.GetString("t"));
         Assert.InRange((DateTime.Now.AddMinutes(-20) - start).TotalSeconds, -2, 2);
@@ -98,7 +97,7 @@ public class TimerTests : Scene
         repeat.StartTimer(0, 0, 5, "t", banner);
         Assert.False(banner.activeSelf);
         Frames(2);
-        Assert.Equal(1, heard);
+        Assert.Single(heard);
     }
 
     RecoveryTimer Recovery(int seconds, int max)
@@ -151,11 +150,9 @@ public class TimerTests : Scene
     [Fact]
     public void FlowchartMessageRunsOnlyTheMatchingHandlers()
     {
-        var other = flowchart.gameObject.AddComponent<MessageReceived>();
-        other.message = "u";
-        var otherHeard = 0;
-        other.block = () => otherHeard++;
+        var otherHeard = Hear(flowchart, "u");
         Utility.Utility.SendMessageToFlowchart(flowchart, "t");
-        Assert.Equal((1, 0), (heard, otherHeard));
+        Assert.Single(heard);
+        Assert.Empty(otherHeard);
     }
 }
