@@ -30,6 +30,8 @@ namespace NCMB
             set => fields[key] = value;
         }
 
+        public bool ContainsKey(string key) => fields.ContainsKey(key);
+
         public void SaveAsync(NCMBCallback callback)
         {
             if (!store.TryGetValue(className, out var objects)) store[className] = objects = new Dictionary<string, string>();

@@ -55,6 +55,7 @@ public class BannerTests : Scene
     [Theory]
     [InlineData("time", "セール期間の時刻をhh:mmの形式で指定してください。")]
     [InlineData("date", "セール期間の日付をyyyy/mm/dd形式または日付のみで指定してください。")]
+    [InlineData("month", "セール期間の日付をyyyy/mm/dd形式または日付のみで指定してください。")]
     [InlineData("none", "セール期間・セール曜日に何も設定されていません。")]
     [InlineData("weekday", "セール曜日の曜日が設定されていません。")]
     [InlineData("banner", "InspectorのBannerに何も設定されていません。")]
@@ -64,6 +65,7 @@ public class BannerTests : Scene
         {
             "time" => Term("2026/12/14", "2026/12/14", "9:00"),
             "date" => Term("2026/02/30", "2026/12/14"),
+            "month" => Term("2026/1/5", "2026/12/14"),
             "weekday" => Weekday("", "09:00", "11:00"),
             _ => "{}",
         };
@@ -91,5 +93,14 @@ public class BannerTests : Scene
         closed.Stop();
         Assert.Equal(DateTime.MinValue, DateTimeNist.Now);
         Assert.False(Visible(Term("2026/12/14", "2026/12/14")));
+
+        // A time server that takes the request and never answers holds the game only for a few seconds.
+        var silent = new TcpListener(IPAddress.Loopback, 0);
+        silent.Start();
+        DateTimeNist.Url = "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/cgi-bin/time";
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        Assert.Equal(DateTime.MinValue, DateTimeNist.Now);
+        Assert.InRange(clock.Elapsed.TotalSeconds, 0, 10);
+        silent.Stop();
     }
 }

@@ -64,10 +64,14 @@ public class CloudSaveTests : Scene
         PlayerPrefs.SetString(Key("speed"), AesEncryptor.Encrypt(0f));
         PlayerPrefs.SetString(Key("name"), AesEncryptor.Encrypt(""));
         story.SetActive("hana", 2, false);
-        JsonUtility.FromJsonOverwrite(@"{""Keys"":{""list"":[{""key"":""coins"",""dataType"":0},{""key"":""speed"",""dataType"":1},
-            {""key"":""name"",""dataType"":2},{""key"":""substory"",""dataType"":2}]}}", cloud);
+        // The flowchart reads a value as soon as it hears LOAD_SUCCESS; "missing" was left out of the save.
+        var coinsOnSuccess = 0;
+        var reader = cloud.gameObject.AddComponent<MessageReceived>();
+        reader.message = "LOAD_SUCCESS";
+        reader.block = () => coinsOnSuccess = AesEncryptor.DecryptInt(PlayerPrefs.GetString(Key("coins")));
         cloud.LoadData(id);
         Assert.Equal("LOAD_SUCCESS", heard[1]);
+        Assert.Equal(120, coinsOnSuccess);
         Assert.Equal(120, AesEncryptor.DecryptInt(PlayerPrefs.GetString(Key("coins"))));
         Assert.Equal(1.5f, AesEncryptor.DecryptFloat(PlayerPrefs.GetString(Key("speed"))));
         Assert.Equal("Hana", AesEncryptor.DecryptString(PlayerPrefs.GetString(Key("name"))));

@@ -37,6 +37,22 @@ public class TimerTests : Scene
     }
 
     [Fact]
+    public void DeletedOrEndedTimerStartsAgain()
+    {
+        timers.Set(1, 0, 0, "t");
+        timers.DeleteTimer("t");
+        timers.Set(0, 0, 0, "t");
+        timers.StartTimer("t");
+        Frames(2);
+        Assert.Single(heard);
+
+        timers.StopTimer("t");
+        timers.StartTimer("t");
+        Frames(2);
+        Assert.Equal(2, heard.Count);
+    }
+
+    [Fact]
     public void StoppedTimerResumesOnlyByRestartWithItsStartMovedByTheTimeStopped()
     {
         timers.Set(0, 25, 0, "t");

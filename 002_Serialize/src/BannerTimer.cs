@@ -101,7 +101,8 @@ public class BannerTimer : MonoBehaviour {
 		if (saleDateTerms.Length > 0) {
 			int idx = 0;
 			foreach (var term in saleDateTerms) {
-				if (!CheckDateFormat (term.startDateTime.date) || !CheckDateFormat (term.endDateTime.date)) {
+				if (!CheckDateFormat (term.startDateTime.date) || !CheckDateFormat (term.endDateTime.date)
+					|| (term.startDateTime.date.Length <= 2) != (term.endDateTime.date.Length <= 2)) {
 					Debug.Log (LOG_PREFIX+"[Sale Date Terms][Element " + idx + "]セール期間の日付をyyyy/mm/dd形式または日付のみで指定してください。");
 					return false;
 				} 
@@ -139,7 +140,7 @@ public class BannerTimer : MonoBehaviour {
 		bool result = false;
 
 		//年月日の場合
-		if (Regex.IsMatch (str, @"\d\d\d\d/\d\d/\d\d")) {
+		if (Regex.IsMatch (str, @"^\d\d\d\d/\d\d/\d\d$")) {
 
 			string[] dmyStrArray = str.Split ('/');
 			int year = int.Parse (dmyStrArray [0]);
@@ -147,12 +148,12 @@ public class BannerTimer : MonoBehaviour {
 			int day = int.Parse (dmyStrArray [2]);
 
 			//指定の年月の日数の範囲内にあるかチェック
-			if (0 < day && day <= DateTime.DaysInMonth (year, month)) {
+			if (0 < month && month <= 12 && 0 < day && day <= DateTime.DaysInMonth (year, month)) {
 				result = true;
 			}
 		}
 		//日のみ指定の場合
-		else if (Regex.IsMatch (str, @"\d\d") || Regex.IsMatch (str, @"\d")) {
+		else if (Regex.IsMatch (str, @"^\d\d$") || Regex.IsMatch (str, @"^\d$")) {
 			int day = int.Parse (str);
 			if (0 < day && day <= 31) {
 				result = true;
@@ -169,7 +170,7 @@ public class BannerTimer : MonoBehaviour {
 	private bool CheckTimeFormat(string str){
 		bool result = false;
 		// The time must be two-digit, so "9:00" fails and "09:00" passes.
-		if (Regex.IsMatch (str, @"\d\d:\d\d")) {
+		if (Regex.IsMatch (str, @"^\d\d:\d\d$")) {
 
 			string[] hmStrArray = str.Split (':');
 			int hour = int.Parse (hmStrArray [0]);
@@ -198,21 +199,22 @@ public class BannerTimer : MonoBehaviour {
 
 				//日にちのみ指定されている場合
 				if ((term.startDateTime.date.Length <= 2) && (term.endDateTime.date.Length <= 2)) {
-					// The year and month come from the device clock, while now comes from network
-					// time.
-					int days = DateTime.DaysInMonth (DateTime.Now.Year, DateTime.Now.Month);							//月の日数を取得
+					// The year and month come from the network time, as now does.
+					int days = DateTime.DaysInMonth (now.Year, now.Month);							//月の日数を取得
+					string startDate = term.startDateTime.date;
+					string endDate = term.endDateTime.date;
 
 					//指定日が範囲外の場合、30~31に補正する
-					if (int.Parse (term.startDateTime.date) > days) {
-						term.startDateTime.date = days+"";
+					if (int.Parse (startDate) > days) {
+						startDate = days+"";
 					}
-					if (int.Parse (term.endDateTime.date) > days) {
-						term.endDateTime.date = days+"";
+					if (int.Parse (endDate) > days) {
+						endDate = days+"";
 					}
 
 					//年月日の文字列を作成してチェックをする
-					start = DateTime.Parse (DateTime.Now.Year+"/"+DateTime.Now.Month+"/"+term.startDateTime.date+" "+term.startDateTime.time);
-					end = DateTime.Parse (DateTime.Now.Year+"/"+DateTime.Now.Month+"/"+term.endDateTime.date+" "+term.endDateTime.time);
+					start = DateTime.Parse (now.Year+"/"+now.Month+"/"+startDate+" "+term.startDateTime.time);
+					end = DateTime.Parse (now.Year+"/"+now.Month+"/"+endDate+" "+term.endDateTime.time);
 				}
 				else {
 					start = DateTime.Parse (term.startDateTime.date + " " + term.startDateTime.time);

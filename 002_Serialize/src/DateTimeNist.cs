@@ -33,9 +33,13 @@ public class DateTimeNist
 					ServicePointManager.ServerCertificateValidationCallback = OnRemoteCertificateValidationCallback;
 
 					HttpWebRequest req = (HttpWebRequest)WebRequest.Create(Url);
+					// The request runs on the caller's frame, so a slow server holds it only this long.
+					req.Timeout = 5000;
+					req.ReadWriteTimeout = 5000;
 					HttpWebResponse res = (HttpWebResponse)req.GetResponse();
 					Stream stream = res.GetResponseStream();
 					string str = new System.IO.StreamReader(stream).ReadToEnd();
+					res.Close();
 					// The response is read in the fixed "ddd MMM dd HH:mm:ss yyyy" form once "
 					// JST" is stripped off.
 					str = str.Replace(" JST", string.Empty).Trim();

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Linq;
 
 /// <summary>
 /// GameObjectを拡張する
@@ -47,7 +48,8 @@ public static class GameObjectExtension{
 		//GameObjectの親が持つコンポーネントを追加
 		list.AddRange (new List<T> (gameObject.GetComponentsInParent<T> ()));
 
-		return list;
+		//GameObject自身のコンポーネントは子と親の検索にも含まれるため、重複を除く
+		return list.Distinct ().ToList ();
 	}
 
 }

@@ -146,7 +146,7 @@ public class NiftyConnector : MonoBehaviour {
 		}
 
 		//データストアにクラス名を指定してインスタンスを作成し、キーをセットする
-		ncmbObj = new NCMBObject (ClassName);
+		NCMBObject ncmbObj = this.ncmbObj = new NCMBObject (ClassName);
 
 		foreach(NiftyKeyData data in list){
 			// The "substory" key holds the controller's serialized list instead of a PlayerPrefs
@@ -181,7 +181,7 @@ public class NiftyConnector : MonoBehaviour {
 
 		//データストアへの保存を実施
 		m_ErrorMsg = String.Empty;
-		// The callback may run later, so ncmbObj must not be replaced before it fires.
+		// The callback may run later, so it keeps this call's object even if ncmbObj is replaced.
 		ncmbObj.SaveAsync (e => {
 
 			//エラーの場合はエラー情報を更新
@@ -239,7 +239,7 @@ public class NiftyConnector : MonoBehaviour {
 		}
 			
 		//データストアにクラス名を指定してインスタンスを作成
-		ncmbObj = new NCMBObject (ClassName);
+		NCMBObject ncmbObj = this.ncmbObj = new NCMBObject (ClassName);
 		m_ErrorMsg = String.Empty;
 		// Setting ObjectId makes FetchAsync read that existing record.
 		ncmbObj.ObjectId = ObjectId;
@@ -251,14 +251,15 @@ public class NiftyConnector : MonoBehaviour {
 					Utility.Utility.SendMessageToFlowchart (flowchart, MSG_LOAD_ERROR);
 				} else {
 					//取得成功
-					Utility.Utility.SendMessageToFlowchart (flowchart, MSG_LOAD_SUCCESS);
-
 					foreach (NiftyKeyData data in list) {
+						// A key left out of the save (no local value then) keeps its local value.
+						if (!ncmbObj.ContainsKey (data.key)) {
+							continue;
+						}
 
 						//サブストーリーはオブジェクトで管理
 						if (data.key.Equals (KEY_SUBSTORY)) {
 							if (substoryController != null) {
-								// Throws if the fetched object has no substory field.
 								substoryController.ParseAndSetData(ncmbObj [data.key].ToString());
 							}
 						}
@@ -294,6 +295,7 @@ public class NiftyConnector : MonoBehaviour {
 							}	
 						}
 					}
+					Utility.Utility.SendMessageToFlowchart (flowchart, MSG_LOAD_SUCCESS);
 				}//IfSange
 			});//AsyncSange
 	}

@@ -147,7 +147,8 @@ public class RealTimeTimer : MonoBehaviour
 	/// </summary>
 	public void StopTimer(){
 
-		if (thread != null) {
+		// An ended timer has no start key left and is not stopped.
+		if (thread != null && isRunning ()) {
 			PlayerPrefs.SetString (m_timerName + PAUSETIME, DateTime.Now.ToString ());
 
 			StopCoroutine (thread);

@@ -39,7 +39,9 @@ public class ScriptingExample : MonoBehaviour
 		{
 			if(!string.IsNullOrEmpty(ApiKey))
 			{
+				_thread.ProcessData -= _processTexture; //subscribe once, however often Start is pressed
 				_thread.ProcessData += _processTexture; //optionally subscribe to process event
+				_thread.Finish -= _cleanUp;
 				_thread.Finish += _cleanUp; //optionally subscribe to Finish event
 				_thread.Name = "Example Thread"; //give it a name, unimportant
 				_thread.Logging = true; //include some debug logging, again unimportant

@@ -41,6 +41,7 @@ public class SetTimer : MonoBehaviour {
 		RealTimeTimer timer = GetTimer (timerName);
 		if (timer != null) {
 			timer.DeleteTimer ();
+			timerList.Remove (timer);
 		}
 
 	}
