@@ -30,8 +30,7 @@ namespace Serialize
             Dictionary<TKey, TValue> dic = new Dictionary<TKey, TValue>();
             foreach (Type item in list)
             {
-                KeyAndValue<TKey, TValue> pair = item;
-                dic.Add(pair.Id, pair.productType);
+                dic.Add(item.Id, item.productType);
             }
             return dic;
         }
@@ -39,18 +38,18 @@ namespace Serialize
 
     // Serializable key and value pair.
     [System.Serializable]
-    public class KeyAndValue<TKey, ProductType>
+    public class KeyAndValue<TKey, TValue>
     {
         public TKey Id;
-        public ProductType productType;
+        public TValue productType;
 
-        public KeyAndValue(TKey key, ProductType value)
+        public KeyAndValue(TKey key, TValue value)
         {
             Id = key;
             productType = value;
         }
 
-        public KeyAndValue(KeyValuePair<TKey, ProductType> pair)
+        public KeyAndValue(KeyValuePair<TKey, TValue> pair)
         {
             Id = pair.Key;
             productType = pair.Value;
