@@ -24,17 +24,17 @@ public class NiftyConnector : MonoBehaviour {
 	/// Keyと値を管理
 	/// windowsとAndroid以外では、 要素1つは同じキーになる
 	/// </summary>
-	public class NIftyKeyAndValue<TKey,DataType>{
+	public class NIftyKeyAndValue<TKey,TValue>{
 		public TKey key;
-		public DataType dataType;
+		public TValue dataType;
 
-		public NIftyKeyAndValue(TKey key, DataType value)
+		public NIftyKeyAndValue(TKey key, TValue value)
 		{
 			this.key = key;
 			this.dataType = value;
 		}
 
-		public NIftyKeyAndValue(KeyValuePair<TKey,DataType> pair){
+		public NIftyKeyAndValue(KeyValuePair<TKey,TValue> pair){
 			key = pair.Key;
 			dataType = pair.Value;
 		}
@@ -77,10 +77,9 @@ public class NiftyConnector : MonoBehaviour {
 		private static Dictionary<TKey, TValue> ConvertListToDictionary(List<Type> list){		
 			Dictionary<TKey, TValue> table = new Dictionary<TKey, TValue> ();
 
-			foreach (Type type in list) {			
-				NIftyKeyAndValue<TKey, TValue> i = (NIftyKeyAndValue<TKey, TValue>)type;
+			foreach (Type item in list) {			
 				// A duplicate key throws ArgumentException.
-				table.Add (i.key, i.dataType);
+				table.Add (item.key, item.dataType);
 			}
 			return table;
 		}
