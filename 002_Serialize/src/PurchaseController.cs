@@ -28,8 +28,8 @@ public class PurchaseController : MonoBehaviour, IStoreListener
     //
     const string MSG_INIT_FAIL      = "INIT_FAIL";
     const string MSG_NETWORK_ENABLE = "NETWORK_ENABLE";
-    const string MSG_PREFIX_SUCCESS = "_SUCCESS";
-    const string MSG_PREFIX_FAIL    = "_FAIL";
+    const string MSG_SUFFIX_SUCCESS = "_SUCCESS";
+    const string MSG_SUFFIX_FAIL    = "_FAIL";
 
 
     // Pair of product ID and product type.
@@ -84,7 +84,7 @@ public class PurchaseController : MonoBehaviour, IStoreListener
         Debug.Log("Purchase OK: " + e.purchasedProduct.definition.id);
         Debug.Log("Receipt: " + e.purchasedProduct.receipt);
 
-        Utility.Utility.SendMessageToFlowchart(flowchart, e.purchasedProduct.definition.id + MSG_PREFIX_SUCCESS);
+        Utility.Utility.SendMessageToFlowchart(flowchart, e.purchasedProduct.definition.id + MSG_SUFFIX_SUCCESS);
 
         return PurchaseProcessingResult.Complete;
     }
@@ -97,7 +97,7 @@ public class PurchaseController : MonoBehaviour, IStoreListener
         Debug.Log(r + "\n");
         m_ErrorMsg = r.ToString();
 
-        Utility.Utility.SendMessageToFlowchart(flowchart, item.definition.id + MSG_PREFIX_FAIL);
+        Utility.Utility.SendMessageToFlowchart(flowchart, item.definition.id + MSG_SUFFIX_FAIL);
 
         return;
     }
