@@ -159,7 +159,7 @@ public class LoadingImageController : MonoBehaviour {
 
 		// With 3 entries the range is 0.1 to 3.0, and after Ceil minus 1 the result is 0 to 2;
 		// with no entries it is 0, which SetActiveLoadingImage rejects.
-		float randomNumber = Random.Range(0.1f,(float)1 * imageSize );
+		float randomNumber = Random.Range(0.1f,imageSize );
 		return Mathf.CeilToInt(randomNumber)-1;
 	}
 
