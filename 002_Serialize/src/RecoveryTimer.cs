@@ -33,8 +33,8 @@ public class RecoveryTimer : MonoBehaviour
         if (lastTimeString != String.Empty)
         {
             var lastTime = Convert.ToDateTime(lastTimeString);
-            var timeSpan = DateTime.Now - lastTime;
-            var plus = (int) Math.Floor(timeSpan.TotalSeconds / new TimeSpan(hours, minutes, seconds).TotalSeconds);
+            var elapsed = DateTime.Now - lastTime;
+            var plus = (int) Math.Floor(elapsed.TotalSeconds / new TimeSpan(hours, minutes, seconds).TotalSeconds);
             value = Int32.Parse(textObject.text);
             if (value + plus >= max)
             {
