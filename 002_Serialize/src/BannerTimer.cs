@@ -142,10 +142,10 @@ public class BannerTimer : MonoBehaviour {
 		//年月日の場合
 		if (Regex.IsMatch (str, @"^\d\d\d\d/\d\d/\d\d$")) {
 
-			string[] dmyStrArray = str.Split ('/');
-			int year = int.Parse (dmyStrArray [0]);
-			int month = int.Parse (dmyStrArray [1]);
-			int day = int.Parse (dmyStrArray [2]);
+			string[] ymdStrArray = str.Split ('/');
+			int year = int.Parse (ymdStrArray [0]);
+			int month = int.Parse (ymdStrArray [1]);
+			int day = int.Parse (ymdStrArray [2]);
 
 			//指定の年月の日数の範囲内にあるかチェック
 			if (0 < month && month <= 12 && 0 < day && day <= DateTime.DaysInMonth (year, month)) {
