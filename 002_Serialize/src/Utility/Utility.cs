@@ -17,8 +17,7 @@ namespace Utility
 
         public static void SendMessageToFlowchart(Flowchart flowchart, string msg)
         {
-            MessageReceived[] component = null;
-            component = flowchart.GetComponents<MessageReceived>();
+            MessageReceived[] component = flowchart.GetComponents<MessageReceived>();
 
             if (component != null)
             {
