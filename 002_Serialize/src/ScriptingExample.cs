@@ -29,7 +29,7 @@ public class ScriptingExample : MonoBehaviour
 	{
 		if(_texture != null && _renderer != null)
 		{
-			_renderer.material.SetTexture(0, _texture as Texture);
+			_renderer.material.SetTexture(0, _texture);
 		}
 	}
 
