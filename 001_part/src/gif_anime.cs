@@ -5,8 +5,7 @@ using UnityEngine;
 public class gif_anime : MonoBehaviour
 {
     public Texture2D[] frames;
-    public float framesPerSecond;
-    public gif_anime() => this.framesPerSecond = 10f;
+    public float framesPerSecond = 10f;
 
     public void Update()
     {
